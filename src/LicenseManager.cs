@@ -18,6 +18,7 @@ namespace LicenseManager
     [System.Serializable]
     public class License
     {
+        [System.Text.Json.Serialization.JsonInclude]
         public string uuid = string.Empty;
         public System.DateTime StartDateTime { get; set; }
         public System.DateTime EndDateTime { get; set; }
@@ -45,8 +46,8 @@ namespace LicenseManager
 
         public LicenseManagerViewModel()
         {
-            this.CopyCodeCommand = new RelayCommand<object>((p) => { return true; }, (p) => { MessageBox.Show("OKOK"); });
-            this.OpenHyperlinkCommand = new RelayCommand<object>((p) => { return true; }, (p) => { MessageBox.Show("OKOK"); });
+            this.CopyCodeCommand = new RelayCommand<object>((p) => { return true; }, (p) => { Clipboard.SetText(this.license.uuid); });
+            this.OpenHyperlinkCommand = new RelayCommand<object>((p) => { return true; }, (p) => { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = p.ToString(), UseShellExecute = true }); });
             this.SkipCommand = new RelayCommand<object>((p) => { return true; }, (p) =>
             {
                 var mainWindow = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
@@ -92,7 +93,7 @@ namespace LicenseManager
                 using (var client = new HttpClient(handler))
                 {
                     // API endpoint
-                    string url = "https://license-server.example/";
+                    string url = Environment.GetEnvironmentVariable("LICENSE_SERVER_URL") ?? "https://license-server.example/";
                     if (license == null) throw new InvalidDataException("Data Error: license");
                     // Create request data
                     var response = await client.PostAsJsonAsync(url, license);

@@ -10,6 +10,9 @@ namespace LicenseManager
         public MainWindow()
         {
             InitializeComponent();
+            LicenseManagerViewModel viewModel = new();
+            DataContext = viewModel;
+            RichTextBoxCode.AppendText(viewModel.license.uuid);
         }
 
     }
