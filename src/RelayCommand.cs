@@ -42,9 +42,9 @@ namespace LicenseManager
         {
             try
             {
-                if (parameter is T typedParameter)
+                if (parameter is null || parameter is T)
                 {
-                    _execute(typedParameter);
+                    _execute((T)parameter!);
                 }
                 else
                 {

@@ -47,9 +47,9 @@ namespace LicenseManager
         {
             try
             {
-                if (parameter is T typedParameter)
+                if (parameter is null || parameter is T)
                 {
-                    await _execute(typedParameter);
+                    await _execute((T)parameter!);
                 }
                 else
                 {
