@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using StaticResource;
-using static System.Net.WebRequestMethods;
 
 namespace LicenseManager
 {
